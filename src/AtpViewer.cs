@@ -228,21 +228,7 @@ namespace Manager.View
             BankRequisites = str.ToString();
 
             _comments = await _dataSource.GetPotokComment(_clientId);
-            var commentList = new List<CommentItem>();
-            foreach (var com in _comments)
-            {
-                if (com.Text.IsNullOrEmpty()) continue;
-                if (com.IsDeleted && !ShowDeletedComments) continue;
-                commentList.Add(new CommentItem
-                {
-                    Date = com.DateCreate.ToShortDateString(),
-                    Content = com.Text,
-                    Index = com.Id,
-                    IsDeleted = com.IsDeleted
-                });
-            }
-
-            CommentsList = commentList;
+            LoadComments();
             var steps = await _dataSource.GetClientsSteps(_clientId);
             Steps = new bool[11];
             DocsScan = new bool[11];
@@ -259,6 +245,25 @@ namespace Manager.View
             InvoiceNum = invoice?.Number;
             var contract = await _dataSource.GetClientPotokContract(_clientId);
             ContractNum = contract?.Id.ToString();
+        }
+
+        private void LoadComments()
+        {
+            var commentList = new List<CommentItem>();
+            foreach (var com in _comments)
+            {
+                if (com.Text.IsNullOrEmpty()) continue;
+                if (com.IsDeleted && !ShowDeletedComments) continue;
+                commentList.Add(new CommentItem
+                {
+                    Date = com.DateCreate.ToShortDateString(),
+                    Content = com.Text,
+                    Index = com.Id,
+                    IsDeleted = com.IsDeleted
+                });
+            }
+
+            CommentsList = commentList;
         }
 
         public string ContractNum
@@ -459,7 +464,7 @@ namespace Manager.View
             var dialog = new Microsoft.Win32.OpenFileDialog
             {
                 Title = "Выбор документа",
-                InitialDirectory = Environment.SpecialFolder.Personal.ToString()
+                InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal)
             };
             var result = dialog.ShowDialog();
             if (!result ?? true) return;
@@ -530,7 +535,7 @@ namespace Manager.View
 
         private void ShowCommentCheckChange(object sender, RoutedEventArgs e)
         {
-            
+            LoadComments();
         }
 
         private void NewComment(object sender, RoutedEventArgs e)

@@ -1,0 +1,9 @@
+namespace DiadocConnector
+{
+    public class OrzanizationInfo
+    {
+        public string Name { get; set; }
+        public string Inn { get; set; }
+        public string BoxId { get; set; }
+    }
+}
