@@ -4,13 +4,11 @@ namespace Manager.Model.SqlTables
 {
     public class ClientPotok
     {
-        public int Id { get; set; }
         public string Phone { get; set; }
     }
 
     public class ClientPotokRequisites
     {
-        public int ClientId { get; set; }
         public string Inn { get; set; }
         public string ShortName { get; set; }
         public string FullName { get; set; }
@@ -46,7 +44,6 @@ namespace Manager.Model.SqlTables
     public class ClientPotokComment
     {
         public int Id { get; set; }
-        public int ClientId { get; set; }
         public string Text { get; set; }
         public bool IsDeleted { get; set; }
         public DateTime DateCreate { get; set; }
@@ -54,8 +51,6 @@ namespace Manager.Model.SqlTables
 
     public class ClientSteps
     {
-        public int ClientId { get; set; }
-
         // 11 символов, "1" — этап пройден
         public string Steps { get; set; }
 
@@ -67,14 +62,11 @@ namespace Manager.Model.SqlTables
 
     public class InvoiceOkep
     {
-        public int Id { get; set; }
-        public int ClientId { get; set; }
         public string Number { get; set; }
     }
 
     public class ClientPotokContract
     {
         public int Id { get; set; }
-        public int ClientId { get; set; }
     }
 }
