@@ -160,15 +160,15 @@ namespace Manager.View
 
         private async void LoadDocs()
         {
-            LoadBox = true;
             if (_clientRequisites == null) return;
+            LoadBox = true;
             var boxId = "Any." + DocumentClass.GetClass(SelectedBox);
             var res = _organizations.FirstOrDefault(x => x.Inn == _clientInn);
             var docs = await _diadoc.GetDocs(boxId, res?.BoxId);
-            _docs = docs;
-            var fls = await _diadoc.GetDocumentsFlows(_docs);
+            var fls = await _diadoc.GetDocumentsFlows(docs);
             var iter = 0;
-            ListDocsFull = (from doc in _docs
+            _docs = docs;
+            ListDocsFull = (from doc in docs
                 select new {doc, fl = fls.Documents.FirstOrDefault(x => x.DocumentId.MessageId == doc.MessageId)})
                 .Select(b => new DiadocTable
                 {
@@ -500,14 +500,16 @@ namespace Manager.View
             IsDelButtonVisible = ListDocsFull.Any(doc=> doc.IsChecked);
         }
 
-        private void ClickDocument(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private async void ClickDocument(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             var item = (DiadocTable) (sender as System.Windows.Controls.ListBox).SelectedItem;
             if (item == null) return;
             var x = _diadoc.LoadContent(_docs[item.Index]);
             var fileName = Path.GetFileName(_docs[item.Index].FileName);
             File.WriteAllBytes(fileName, x);
-            Process.Start(fileName).WaitForExit();
+            var process = Process.Start(fileName);
+            if (process == null) return;
+            await Task.Run(() => process.WaitForExit());
             File.Delete(fileName);
         }
 
