@@ -34,7 +34,7 @@ namespace Manager.View
         private ClientPotokRequisites _clientRequisites;
         private List<string> _boxes;
         private int _selectedBox;
-        private List<DiadocTable> _lisstDocsFull;
+        private List<DiadocTable> _listDocsFull;
         private bool _loadBox;
         private bool _sendVisibility;
         private List<string> _agents;
@@ -130,10 +130,10 @@ namespace Manager.View
 
         public List<DiadocTable> ListDocsFull
         {
-            get { return _lisstDocsFull ?? new List<DiadocTable>(); }
+            get { return _listDocsFull ?? new List<DiadocTable>(); }
             set
             {
-                _lisstDocsFull = value;
+                _listDocsFull = value;
                 OnPropertyChanged();
             }
         }
