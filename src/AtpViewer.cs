@@ -163,13 +163,13 @@ namespace Manager.View
             if (_clientRequisites == null) return;
             LoadBox = true;
             var boxId = "Any." + DocumentClass.GetClass(SelectedBox);
-            var res = _organizations.FirstOrDefault(x => x.Inn == _clientInn);
-            var docs = await _diadoc.GetDocs(boxId, res?.BoxId);
-            var fls = await _diadoc.GetDocumentsFlows(docs);
+            var agent = _organizations.FirstOrDefault(x => x.Inn == _clientInn);
+            var docs = await _diadoc.GetDocs(boxId, agent?.BoxId);
+            var flows = await _diadoc.GetDocumentsFlows(docs);
             var iter = 0;
             _docs = docs;
             ListDocsFull = (from doc in docs
-                select new {doc, fl = fls.Documents.FirstOrDefault(x => x.DocumentId.MessageId == doc.MessageId)})
+                select new {doc, fl = flows.Documents.FirstOrDefault(x => x.DocumentId.MessageId == doc.MessageId)})
                 .Select(b => new DiadocTable
                 {
                     IsChecked = false,
@@ -504,9 +504,9 @@ namespace Manager.View
         {
             var item = (DiadocTable) (sender as System.Windows.Controls.ListBox).SelectedItem;
             if (item == null) return;
-            var x = _diadoc.LoadContent(_docs[item.Index]);
+            var content = _diadoc.LoadContent(_docs[item.Index]);
             var fileName = Path.GetFileName(_docs[item.Index].FileName);
-            File.WriteAllBytes(fileName, x);
+            File.WriteAllBytes(fileName, content);
             var process = Process.Start(fileName);
             if (process == null) return;
             await Task.Run(() => process.WaitForExit());
